@@ -471,21 +471,21 @@ namespace StarterCalculations
             if ((altitude >= 5000) && (altitude < 5500))
                 calculatedValue = calculatedValue * 1.9277f;
             if ((altitude >= 4500) && (altitude < 5000))
-                calculatedValue = calculatedValue * 1.74699995f;
+                calculatedValue = calculatedValue * 1.747f;
             if ((altitude >= 4000) && (altitude < 4500))
-                calculatedValue = calculatedValue * 1.60109997f;
+                calculatedValue = calculatedValue * 1.6011f;
             if ((altitude >= 3500) && (altitude < 4000))
-                calculatedValue = calculatedValue * 1.4800f;
+                calculatedValue = calculatedValue * 1.48f;
             if ((altitude >= 3000) && (altitude < 3500))
-                calculatedValue = calculatedValue * 1.37899995f;
+                calculatedValue = calculatedValue * 1.379f;
             if ((altitude >= 2500) && (altitude < 3000))
-                calculatedValue = calculatedValue * 1.29240003f;
+                calculatedValue = calculatedValue * 1.2924f;
             if ((altitude >= 2000) && (altitude < 2500))
-                calculatedValue = calculatedValue * 1.25779998f;
+                calculatedValue = calculatedValue * 1.2578f;
             if ((altitude >= 1500) && (altitude < 2000))
-                calculatedValue = calculatedValue * 1.15279996f;
+                calculatedValue = calculatedValue * 1.1528f;
             if ((altitude > 1000) && (altitude < 1500))
-                calculatedValue = calculatedValue * 1.09570003f;
+                calculatedValue = calculatedValue * 1.0957f;
 
             return calculatedValue;
         }
