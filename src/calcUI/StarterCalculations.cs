@@ -582,9 +582,7 @@ namespace StarterCalculations
         public double CalcMaxHsStartTemp(double vto, double rt, double rthjc, double rthch, double tj, double maxFLC, double start_ratio)
         {
             double start_power = maxFLC * start_ratio * vto / 2.2 + maxFLC * maxFLC * start_ratio * start_ratio * rt * 91.86 / (120 + 12 * (start_ratio - 1));
-            double start_power_hs = tj - start_power * (rthjc + rthch);
-
-            return start_power_hs;
+            return tj - start_power * (rthjc + rthch);
         }
 
 
@@ -600,9 +598,7 @@ namespace StarterCalculations
         public double CalcMaxHsRunTemp(double vto, double rt, double rthjc, double rthch, double tj, double maxFLC)
         {
             double run_power = (maxFLC * vto) / 2.2 + maxFLC * maxFLC * rt / 2;
-            double run_power_hs = tj - (run_power * (rthjc + rthch));
-
-            return run_power_hs;
+            return tj - (run_power * (rthjc + rthch));
         }
 
 
@@ -617,9 +613,7 @@ namespace StarterCalculations
         public double CalcNormHsRunTemp(double vto, double rt, double rthha, double tj, double maxFLC, double amb_temp)
         {
             double run_power = (maxFLC * vto) / 2.2 + maxFLC * maxFLC * rt / 2;
-            double run_power_hs = amb_temp + (run_power * rthha);
-
-            return run_power_hs;
+            return amb_temp + (run_power * rthha);
         }
 
 
