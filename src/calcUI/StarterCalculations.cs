@@ -376,7 +376,7 @@ namespace StarterCalculations
             }
 
             //calculated max flc for given model
-            double f = 0;
+            double searchSteps = 0;
 
             finalIterationCount = 0;
 
@@ -429,7 +429,7 @@ namespace StarterCalculations
                 if (initialFLC > 0)
                     break;
 
-                if (++f > 9000000) break;
+                if (++searchSteps > 9000000) break;
 
 
 
